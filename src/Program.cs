@@ -156,8 +156,7 @@ namespace ScriptUpdater
 		private static void LogTimings(long timeToUpdate, long timeToSave, IEnumerable<SourceFile> output)
 		{
 			var fileCount = output.Count();
-			// Zero and one file both print "file", so 0 files reads "(0 file)".
-			var pluralSuffix = fileCount <= 1 ? "" : "s";
+			var pluralSuffix = fileCount == 1 ? "" : "s";
 			Console.WriteLine("{0}ms to update / {1} to save ({2} file{3}).", timeToUpdate, timeToSave, fileCount, pluralSuffix);
 		}
 
