@@ -27,7 +27,7 @@ namespace APIUpdater.Framework.Core
 
 	public abstract class ScriptUpdaterBase : IScriptUpdater
 	{
-		protected const string LineComment = "//[^\n]*", BlockComment = @"/\*.*?\*/", Quoted = @"""(?:\\.|[^""\\\n])*""|'(?:\\.|[^'\\\n])*'";
+		protected const string Comments = @"//[^\n]*|/\*.*?\*/", Quoted = @"""(?:\\.|[^""\\\n])*""|'(?:\\.|[^'\\\n])*'";
 
 		readonly Dictionary<string, string> replacements = new Dictionary<string, string>();
 		readonly Regex tokens;

@@ -6,7 +6,7 @@ namespace CSharpUpdater
 	public class CSharpUpdater : ScriptUpdaterBase
 	{
 		public CSharpUpdater(IConfigurationProvider configuration)
-			: base(configuration, LineComment + "|" + BlockComment + @"|@""(?:[^""]|"""")*""|" + Quoted)
+			: base(configuration, Comments + @"|@""(?:[^""]|"""")*""|" + Quoted)
 		{
 		}
 	}
@@ -17,7 +17,7 @@ namespace UnityScriptUpdater
 	public class UnityScriptUpdater : ScriptUpdaterBase
 	{
 		public UnityScriptUpdater(IConfigurationProvider configuration)
-			: base(configuration, LineComment + "|" + BlockComment + "|" + Quoted)
+			: base(configuration, Comments + "|" + Quoted)
 		{
 		}
 	}
@@ -28,7 +28,7 @@ namespace BooUpdater
 	public class BooUpdater : ScriptUpdaterBase
 	{
 		public BooUpdater(IConfigurationProvider configuration)
-			: base(configuration, "#[^\n]*|" + LineComment + "|" + BlockComment + @"|"""""".*?""""""|" + Quoted)
+			: base(configuration, "#[^\n]*|" + Comments + @"|"""""".*?""""""|" + Quoted)
 		{
 		}
 	}
