@@ -41,7 +41,7 @@ namespace ScriptUpdater
 
 			// Arguments may arrive quoted, so every path is unquoted before it is opened or
 			// compared.
-			var responseFile = CompilerResponseFileParser.Parse(new StreamReader(args[3].Unquote()));
+			var responseFile = CompilerResponseFileParser.Parse(new StringReader(File.ReadAllText(args[3].Unquote())));
 			var configurationProvider = ConfigurationProviderFor(responseFile);
 			var scriptUpdater = ScriptUpdaterFor(args[0], configurationProvider);
 
@@ -51,7 +51,7 @@ namespace ScriptUpdater
 			{
 				// The response file is parsed a second time here because the reader used for the
 				// configuration provider is not reused.
-				return UpdateLanguage(scriptUpdater, CompilerResponseFileParser.Parse(new StreamReader(args[3].Unquote())), args[1].Unquote(), outputPath);
+				return UpdateLanguage(scriptUpdater, CompilerResponseFileParser.Parse(new StringReader(File.ReadAllText(args[3].Unquote()))), args[1].Unquote(), outputPath);
 			}
 			catch (Exception e)
 			{
