@@ -10,7 +10,6 @@ using APIUpdater.Framework.Util;
 using BooUpdater;
 using CSharpUpdater;
 using UnityScriptUpdater;
-using CompilerResponseFile = APIUpdater.Framework.Configuration.CompilerResponseFile;
 
 namespace ScriptUpdater
 {
