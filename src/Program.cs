@@ -109,7 +109,7 @@ namespace ScriptUpdater
 					return new UnityScriptUpdater.UnityScriptUpdater(configProvider);
 				case "boo":
 					return new BooUpdater.BooUpdater(configProvider);
-			};
+			}
 
 			// Only "cs", "js" and "boo" are accepted; any other extension throws before any file
 			// is read.
